@@ -1,6 +1,8 @@
 using EVBERO.CommissionEngine.BackendAPIs.DataContract;
 using EVBERO.CommissionEngine.BackendAPIs.Servies.Interface;
+using EVBERO.CommissionEngine.CalculationSchema.Evaluator;
 using EVBERO.CommissionEngine.Common.DataContract;
+using static EVBERO.CommissionEngine.Common.DataContract.Enums;
 using EVBERO.CommissionEngine.Domain.OT;
 using EVBERO.CommissionEngine.DummyData;
 using EVBERO.CommissionEngine.ExternalIntegrations;
@@ -227,6 +229,14 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 
 
             return failedPayoutCommissionReports;
+        }
+
+        /// <summary>
+        /// The item's value as a decimal when its type is one of the labels, else 0.
+        /// </summary>
+        private decimal GetCommissionTransaction(List<string> labels, TransactionItem item)
+        {
+            return labels.Contains(item.Properties["type"].ToString()) ? Convert.ToDecimal(item.Properties["value"]) : 0;
         }
 
 

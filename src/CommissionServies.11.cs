@@ -7,12 +7,12 @@ using EVBERO.CommissionEngine.Persistence.Interfaces.OT;
 using EVBERO.CommissionEngine.DummyData;
 using EVBERO.CommissionEngine.ExternalIntegrations;
 using EVBERO.CommissionEngine.Common.DataContract;
+using static EVBERO.CommissionEngine.Common.DataContract.Enums;
 using Microsoft.Extensions.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using EVBERO.Utilities;
-using EVBERO.Utilities.LPExceptions;
 
 namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 {

@@ -80,7 +80,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                         groupingDealers = dealerCommissionDataList
                             .Where(x => !Dealers.Contains(x.DealerCode)).Select(eval => new DroupingDealers  {
                             Dealer = eval.DealerCode,
-                            CommissionDataID = eval.ID,
+                            CommissionDataID = eval.MasterDatumID,
                             ElementID = 0,
                             Status = 0,
                             Amount = 0
@@ -105,8 +105,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 
                     var dealerName = groupingDealer.Key;
                     // Every row of a group shares the dealer, but only the first row's data id is
-                    // kept. For non-achieved dealers this is the dealer commission datum ID, while
-                    // the lookup below matches MasterDatumID, so their target may stay unset.
+                    // kept: the master datum ID that the lookup below matches.
                     var CommissionDataID = listDealers.Select(p => p.CommissionDataID).FirstOrDefault();
 
                     data.CommissionDataID = CommissionDataID. ToString();

@@ -1,14 +1,10 @@
 using EVBERO.CommissionEngine.BackendAPIs.DataContract;
-using EVBERO.CommissionEngine.BackendAPIs.DataContract.MnpQuery;
 using EVBERO.CommissionEngine.BackendAPIs.Servies.Interface;
 using EVBERO.CommissionEngine.Common.DataContract;
-using EVBERO.CommissionEngine.Domain.Helpers;
 using EVBERO.CommissionEngine.Domain.OT;
 using EVBERO.CommissionEngine.DummyData;
-using EVBERO.CommissionEngine.DummyData.ExternalCalls;
 using EVBERO.CommissionEngine.ExternalIntegrations;
 using EVBERO.CommissionEngine.Persistence.Interfaces.OT.Tables.Data;
-using EVBERO.CommissionEngine.Services;
 using EVBERO.Utilities;
 using System;
 using System.Collections.Generic;
@@ -448,6 +444,14 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// The users of the profile system.
+        /// </summary>
+        private async Task<List<UserDto>> GetUsers()
+        {
+            return await UsersIntegration.GetUsers();
         }
     }
 }

@@ -4,7 +4,6 @@ using EVBERO.CommissionEngine.DummyData;
 using EVBERO.CommissionEngine.Persistence.Interfaces.OT.Tables.Data;
 using EVBERO.CommissionEngine.Common.DataContract;
 using System.Data;
-using EVBERO.CommissionEngine.Persistence.Interfaces.OT.Lookup.Data;
 using static EVBERO.CommissionEngine.Common.DataContract.Enums;
 using EVBERO.CommissionEngine.Domain.OT;
 using EVBERO.CommissionEngine.ExternalIntegrations;
@@ -14,11 +13,6 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 {
     public partial class CommissionServies : ICommissionServies
     {
-        public async Task<List<DealerRevenueShareReportItem>> GetDealerRevenueShareReport(int? channel, string dealerCode, DateTime? fromDate, DateTime? toDate)
-        {
-            return new List<DealerRevenueShareReportItem>();
-        }
-
         public async Task<List<RedeemRequest>> GetRequestedToRedeemPointsList()
         {
             var list = await LopkupsIntegration.GetSystemChannelMemberCode();
@@ -111,7 +105,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 
         public async Task<List<FailedPayoutCommissionReport>> GetFailedPayoutCommissions(DateTime? dateFrom, DateTime? dateTo, string distributor, string area, int regionId, int segmentId, string dealer, int requesterId)
         {
-            return new List<FailedPayoutCommissionReport>();
+            return await GetFailedPayoutCommissionReport(dateFrom, dateTo, distributor, area, regionId, segmentId, dealer, requesterId);
         }
         
         public async Task<ResponseResult> ResubmitPayoutCommission(long payoutTransactionID)
@@ -176,7 +170,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 var reportItem = new DealerDailyReportItem
                 {
                     DealerCode = dealerobj.Code,
-                    TotalRedeemedPoints = pointsInfo.ReservedPoints,
+                    TotalRedeemedPoints = pointsInfo.RedeemedPoints,
                     TotalEarnedPoints = pointsInfo.TotalPoint
                 };
 
@@ -202,7 +196,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             List<InstantCommissionDetails> instantCommissionDetails = new List<InstantCommissionDetails>();
             try
             {
-                DataTable resultSP = unityOfWork.ExecuteStoreProcedure(string.Format(dateFrom.ToString("yyyy-MM-dd"), dateTo.ToString("yyyy-MM-dd"), dealerCode), null);
+                DataTable resultSP = unityOfWork.ExecuteStoreProcedure("GetInstantCommissionPivotReport", new object[] { dateFrom, dateTo, dealerCode });
                 var result = resultSP.ToList<GetInstantCommissionPivotReportResult>();
                 if (result != null && result.Count > 0)
                 {
@@ -294,7 +288,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             List<CommissionSummary> commissionSummaries = new List<CommissionSummary>();
             try
             {
-                DataTable resultSP = unityOfWork.ExecuteStoreProcedure(string.Format(dateFrom.ToString("yyyy-MM-dd"), dateTo.ToString("yyyy-MM-dd"), dealerCode), null);
+                DataTable resultSP = unityOfWork.ExecuteStoreProcedure("GetDealerCommissionData", new object[] { dateFrom, dateTo, dealerCode });
                 var result = resultSP.ToList<GetDealerCommissionDataResult>();
                 if (result != null && result.Count > 0)
                 {
@@ -373,12 +367,12 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 
         public async Task<List<PayoutCommissionReport>> GetPayoutCommissions(DateTime? dateFrom, DateTime? dateTo, string distributor, string area, int regionId, int segmentId, string dealer, int paymentStatus, int requesterId, long cycleFrequencyId)
         {
-            return null;
+            return await GetPayout(dateFrom, dateTo, distributor, area, regionId, segmentId, dealer, paymentStatus, requesterId, cycleFrequencyId);
         }
 
         public async Task<List<TotalPayoutCommissions>> GetTotalPayoutCommissionsByStatus(DateTime? dateFrom, DateTime? dateTo, string distributor, string area, int regionId, int segmentId, string dealer, int paymentStatus, int requesterId, long cycleFrequencyId)
         {
-            return null;
+            return await GetTotalPayout(dateFrom, dateTo, distributor, area, regionId, segmentId, dealer, paymentStatus, requesterId, cycleFrequencyId);
         }
     }
 }

@@ -64,13 +64,26 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 
         public async Task<RealTimeCalculationResult> RealTimeCalculation(DateTime dateform, DateTime dateto, string channelMemberCode)
         {
-            RealTimeCalculationResult realTimeCalculationResult = new RealTimeCalculationResult();
+            var report = await GetCommissionReport(dateform, dateto, channelMemberCode, 0);
+            RealTimeCalculationResult realTimeCalculationResult = new RealTimeCalculationResult
+            {
+                Message = report.Message,
+                TotalCommission = report.TotalCommission,
+                DueAmount = report.DueAmount,
+                PayOutAmount = report.PayOutAmount
+            };
             return realTimeCalculationResult;
         }
 
         public async Task<ChannelMemberPerformanc> GetChannelMemberPerformanc(DateTime dateform, DateTime dateto, string channelMemberCode)
         {
-            ChannelMemberPerformanc channelMemberPerformanc = new ChannelMemberPerformanc();
+            var report = await GetCommissionReport(dateform, dateto, channelMemberCode, 0);
+            ChannelMemberPerformanc channelMemberPerformanc = new ChannelMemberPerformanc
+            {
+                Message = report.Message,
+                PayOutList = report.PayOutList,
+                TargetAchievement = report.TargetAchievement
+            };
             return channelMemberPerformanc;
         }
 

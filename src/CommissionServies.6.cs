@@ -8,12 +8,9 @@ using EVBERO.CommissionEngine.CalculationSchema.Evaluator;
 using EVBERO.CommissionEngine.Domain.OT;
 using EVBERO.Utilities;
 using Schema = EVBERO.CommissionEngine.Domain.OT.Schema;
-using Microsoft.Data.SqlClient;
 using EVBERO.CommissionEngine.Persistence.Interfaces.OT.Concrete;
 using EVBERO.CommissionEngine.Persistence.Interfaces.OT.Tables.Data;
 using EVBERO.CommissionEngine.DummyData;
-using EVBERO.CommissionEngine.ExternalIntegrations.CheckingExternalIntegrations;
-using EVBERO.CommissionEngine.Domain.OT.Data;
 
 namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation;
 public partial class CommissionServies : ICommissionServies

@@ -1,5 +1,4 @@
 using EVBERO.CommissionEngine.BackendAPIs.DataContract;
-using EVBERO.CommissionEngine.BackendAPIs.Repositories.Interface;
 using EVBERO.CommissionEngine.BackendAPIs.Servies.Interface;
 using EVBERO.CommissionEngine.Common.DataContract;
 using EVBERO.CommissionEngine.Domain.OT;

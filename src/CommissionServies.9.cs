@@ -1,13 +1,9 @@
 using EVBERO.CommissionEngine.BackendAPIs.DataContract;
-using EVBERO.CommissionEngine.BackendAPIs.Mappers;
 using EVBERO.CommissionEngine.BackendAPIs.Servies.Interface;
-using EVBERO.CommissionEngine.Common.Extensions;
 using EVBERO.CommissionEngine.Domain.OT;
-using EVBERO.CommissionEngine.Domain.Services;
 using EVBERO.CommissionEngine.DummyData;
 using EVBERO.CommissionEngine.Persistence.Interfaces.OT;
 using EVBERO.Diagnostics.Serilog;
-using EVBERO.Utilities.Extensions;
 using System.Data;
 
 namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
@@ -191,6 +187,14 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 returnValue = null;
             }
             return returnValue;
+        }
+
+        private void TeamCommission()
+        {
+        }
+
+        private void UniLevelCommission()
+        {
         }
     }
 }

@@ -9,6 +9,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Net.Mail;
+using System.Text;
 using System.Threading.Tasks;
 using StatusEnum = EVBERO.CommissionEngine.Common.DataContract.StatusEnum;
 
@@ -88,10 +90,18 @@ public partial class CommissionServies : ICommissionServies
         }
     }
     /// <summary>
-    /// This is called after the updates for each schema or transaction.
+    /// This is called after the updates for each schema or transaction. It sends one message,
+    /// through the SMTP server at SmtpHost:SmtpPort from MailFrom to MailTo, listing each result.
     /// </summary>
     private void SendApprovalEmail(List<EvaluationResult> evalResults, string approvedBy)
     {
+        var body = new StringBuilder("Commission results approved by " + approvedBy + ":");
+        foreach (var evalResult in evalResults)
+        {
+            body.AppendLine().Append($"Dealer {evalResult.Dealer}, schema {evalResult.Schema.Name}, element {evalResult.Element.Name}, amount {evalResult.Amount:0.000}, status {(StatusEnum)evalResult.StatusID}");
+        }
+        using var client = new SmtpClient(Environment.GetEnvironmentVariable("SmtpHost"), int.Parse(Environment.GetEnvironmentVariable("SmtpPort")));
+        client.Send(Environment.GetEnvironmentVariable("MailFrom"), Environment.GetEnvironmentVariable("MailTo"), "Commission approval", body.ToString());
     }
     public async Task<ResponseResult> RejectCommissionTransaction(long cycleTransactionID)
     {
@@ -359,8 +369,10 @@ public partial class CommissionServies : ICommissionServies
         // Step 1: Generate Commission data grouped by commission cycle
         try
         {
-            // dealerCodes is always passed as an empty list here. Only the hasDealerFilters flag
-            // carries the caller's dealer filters into the query.
+            // With dealer filters on, the query keeps only the cycles of the dealers that the
+            // requester lookup finds, as in GetPayout.
+            if (hasDealerFilters)
+                dealerCodes = (await LopkupsIntegration.GetRequesterDetailsWithFilter(dealerCode, distributor, area, regionId, segmentId)).Select(x => x.Code).ToList();
             var transactionsResult = await unityOfWork.CycleTransactions.GetCommissionCycles(dateFrom, dateTo, schemaIdFilter, dealerCodes, hasDealerFilters);
          
             if (transactionsResult != null && transactionsResult.Count > 0)

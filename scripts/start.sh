@@ -5,8 +5,8 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 
 PGDATA_DIR="${PGDATA_DIR:-/tmp/commission-pg}"
-MAIL_LOG="${MAIL_LOG:-/tmp/commission-mail.log}"
-STANDIN_LOG="${STANDIN_LOG:-/tmp/commission-standin.log}"
+export MAIL_LOG="${MAIL_LOG:-/tmp/commission-mail.log}"
+export STANDIN_LOG="${STANDIN_LOG:-/tmp/commission-standin.log}"
 
 apt_updated=false
 apt_install() {

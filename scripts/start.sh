@@ -8,6 +8,16 @@ PGDATA_DIR="${PGDATA_DIR:-/tmp/commission-pg}"
 export MAIL_LOG="${MAIL_LOG:-/tmp/commission-mail.log}"
 export STANDIN_LOG="${STANDIN_LOG:-/tmp/commission-standin.log}"
 
+# Runs the command until it succeeds, for two minutes at most.
+wait_for() {
+    for _ in $(seq 120); do
+        if "$@" >/dev/null 2>&1; then return 0; fi
+        sleep 1
+    done
+    echo "timed out waiting for: $*" >&2
+    return 1
+}
+
 apt_updated=false
 apt_install() {
     if [ "$apt_updated" = false ]; then
@@ -29,7 +39,7 @@ if ! "$PGBIN/pg_isready" -h 127.0.0.1 -p 55432 >/dev/null 2>&1; then
         su postgres -c "$PGBIN/initdb -D '$PGDATA_DIR' --auth=trust" >/dev/null
     fi
     su postgres -c "$PGBIN/pg_ctl -D '$PGDATA_DIR' -l '$PGDATA_DIR/server.log' -o '-p 55432 -k /tmp' start" >/dev/null
-    until "$PGBIN/pg_isready" -h 127.0.0.1 -p 55432 >/dev/null 2>&1; do sleep 1; done
+    wait_for "$PGBIN/pg_isready" -h 127.0.0.1 -p 55432
 fi
 for db in commission commission_test; do
     if [ -z "$(psql -h 127.0.0.1 -p 55432 -U postgres -tAc "SELECT 1 FROM pg_database WHERE datname = '$db'")" ]; then
@@ -43,14 +53,14 @@ if ! /usr/bin/python3 -c 'import aiosmtpd' >/dev/null 2>&1; then
 fi
 if ! (exec 3<>/dev/tcp/127.0.0.1/2525) 2>/dev/null; then
     setsid nohup /usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:2525 >>"$MAIL_LOG" 2>&1 < /dev/null &
-    until (exec 3<>/dev/tcp/127.0.0.1/2525) 2>/dev/null; do sleep 1; done
+    wait_for bash -c 'exec 3<>/dev/tcp/127.0.0.1/2525'
 fi
 
 # Calculation stand-in
 if ! curl -s -o /dev/null http://127.0.0.1:5101/; then
     dotnet build stubs/ExtendedServices -c Release >/dev/null
     setsid nohup dotnet stubs/ExtendedServices/bin/Release/net10.0/ExtendedServices.dll --urls http://127.0.0.1:5101 >>"$STANDIN_LOG" 2>&1 < /dev/null &
-    until curl -s -o /dev/null http://127.0.0.1:5101/; do sleep 1; done
+    wait_for curl -s -o /dev/null http://127.0.0.1:5101/
 fi
 
 # Environment of the service

@@ -62,7 +62,8 @@ public class CycleTransactionRepository : GenericRepository<CycleTransaction>, I
 
     /// <summary>
     /// One cycle transaction per matching cycle-transaction schema, each holding only that schema.
-    /// With dealer filters, only schemas with an evaluation result of one of the dealer codes match.
+    /// With dealer filters, only schemas with an evaluation result of one of the dealer codes match
+    /// (of its own dealer, when the schema row has one).
     /// </summary>
     public async Task<List<CycleTransaction>> GetCommissionCycles(DateTime dateFrom, DateTime dateTo, int schemaIdFilter, List<string> dealerCodes, bool hasDealerFilters)
     {
@@ -70,7 +71,8 @@ public class CycleTransactionRepository : GenericRepository<CycleTransaction>, I
             .Include(cts => cts.CycleTransaction).ThenInclude(ct => ct.Cycle)
             .Where(cts => cts.CycleTransaction.RunDateTime >= dateFrom && cts.CycleTransaction.RunDateTime <= dateTo
                 && (schemaIdFilter <= 0 || cts.SchemaID == schemaIdFilter)
-                && (!hasDealerFilters || cts.CycleTransaction.EvaluationResults.Any(er => er.SchemaID == cts.SchemaID && dealerCodes.Contains(er.Dealer))))
+                && (!hasDealerFilters || cts.CycleTransaction.EvaluationResults.Any(er => er.SchemaID == cts.SchemaID
+                    && (cts.DealerCode == null || er.Dealer == cts.DealerCode) && dealerCodes.Contains(er.Dealer))))
             .OrderBy(cts => cts.CycleTransactionID).ThenBy(cts => cts.ID)
             .ToListAsync();
         return schemas.Select(cts => new CycleTransaction

@@ -46,7 +46,7 @@ app.MapPost("/api/Commission/{method}", async (string method, HttpRequest reques
     }).ToArray();
     var task = (Task)target.Invoke(services.GetRequiredService<ICommissionServies>(), arguments);
     await task;
-    return Results.Json(task.GetType().GetProperty("Result").GetValue(task), jsonOptions);
+    return Results.Text(JsonSerializer.Serialize(task.GetType().GetProperty("Result").GetValue(task), jsonOptions), "application/json");
 });
 
 app.Run();

@@ -1,0 +1,271 @@
+using System.Text.Json;
+using EVBERO.CommissionEngine.BackendAPIs.DataContract;
+using EVBERO.CommissionEngine.CalculationSchema.Evaluator;
+using EVBERO.CommissionEngine.Domain.OT;
+using Xunit;
+using static EVBERO.CommissionEngine.BackendAPIs.DataContract.ReportGroupTypeEnum;
+using static EVBERO.CommissionEngine.Common.DataContract.Enums;
+using static EVBERO.CommissionEngine.Common.DataContract.Enums.PaymentStatusEnum;
+using static EVBERO.CommissionEngine.Common.DataContract.StatusEnum;
+
+namespace CommissionEngine.Tests;
+
+/// <summary>The payout, dealer and commission reports.</summary>
+[Collection("service")]
+public class ReportTests
+{
+    private readonly ServiceFixture service;
+
+    public ReportTests(ServiceFixture service)
+    {
+        this.service = service;
+    }
+
+    private Task<List<T>> Get<T>(string method, object arguments = null)
+        => service.Call<List<T>>(method, arguments);
+
+    private static string Rows<T>(IEnumerable<T> rows, Func<T, string> text)
+        => string.Join(" | ", rows.Select(text).Order(StringComparer.Ordinal));
+
+    private void SeedPayouts()
+    {
+        using var seed = service.Reset();
+        var march20 = seed.Run("Weekly", new DateTime(2026, 3, 20, 9, 0, 0), 2);
+        var prepaid = seed.Schema(1, "Prepaid");
+        var postpaid = seed.Schema(2, "Postpaid");
+        (postpaid.Query, postpaid.CommissionMeritedClassId, postpaid.PaymentMethod) = ("requester in (12)", "4", 1);
+        Payout(seed, seed.Run("Monthly", new DateTime(2026, 3, 10, 14, 0, 0)), prepaid, "1001", 10.5m, Waiting);
+        Payout(seed, march20, prepaid, "1002", 20, Paid);
+        Payout(seed, march20, postpaid, "1001", 5, Failed, "closed");
+        Payout(seed, seed.Run("Monthly", new DateTime(2026, 4, 5)), prepaid, "1003", 7, Failed);
+        seed.Save();
+    }
+
+    private static void Payout(Seed seed, CycleTransaction run, Schema schema, string dealer, decimal amount, PaymentStatusEnum status, string payload = null)
+        => seed.Add(new PayoutTransaction { CommissionTransaction = run, Schema = schema, DealerCode = dealer, Amount = amount, PaymentStatusId = (byte)status, Payload = payload });
+
+    private static object Filter(string dateTo = null, string dealer = null, int paymentStatus = 0, int requesterId = 0, int cycleFrequencyId = 0, string distributor = null)
+        => new { dateTo, distributor, area = "0", dealer, paymentStatus, requesterId, cycleFrequencyId };
+
+    private async Task<string> Payouts(object filter)
+        => Rows(await Get<PayoutCommissionReport>("GetPayout", filter), r => r.Dealer + " " + r.Amount);
+
+    private async Task<string> Totals(object filter)
+        => Rows(await Get<TotalPayoutCommissions>("GetTotalPayout", filter), t => t.Status + " " + t.Total);
+
+    [Fact]
+    public async Task GetPayoutFiltersByDealerStatusFrequencyAndLookup()
+    {
+        SeedPayouts();
+
+        var row = Assert.Single(await Get<PayoutCommissionReport>("GetPayout", Filter(dealer: "1001", paymentStatus: 3)));
+
+        Assert.Equal(("1", "Postpaid", "Failed", "Authorized CSA", "BANK_TRANSFER"), (row.Cycle, row.Schema, row.Status, row.DistributionChannel, row.PaidAs));
+        Assert.Equal("1001 5.000 | 1002 20.000", await Payouts(Filter(cycleFrequencyId: 2)));
+        Assert.Equal("1003 7.000", await Payouts(Filter(distributor: "20")));
+    }
+
+    [Fact]
+    public async Task GetFailedPayoutCommissionReportListsFailedPayoutsToTheEndOfDateTo()
+    {
+        SeedPayouts();
+
+        var row = Assert.Single(await Get<FailedPayoutCommissionReport>("GetFailedPayoutCommissionReport", Filter("2026-03-20")));
+
+        Assert.Equal((3L, "Weekly", "Failed", "closed"), (row.PayoutTransactionID, row.Cycle, row.Reason, row.ReasonDetails));
+    }
+
+    [Fact]
+    public async Task GetPayoutAndGetTotalPayoutRunDateToTheEndOfItsDay()
+    {
+        SeedPayouts();
+
+        Assert.Equal("1001 10.500 | 1001 5.000 | 1002 20.000", await Payouts(Filter("2026-03-20")));
+        Assert.Equal("Failed 5 | Paid 20 | Waiting 10.5", await Totals(Filter("2026-03-20")));
+    }
+
+    [Fact]
+    public async Task PayoutReportsMatchTheRequesterInTheSchemaQueryTextOrAllForZero()
+    {
+        SeedPayouts();
+
+        Assert.Equal("1001 5.000", await Payouts(Filter(requesterId: 1)));
+        Assert.Equal("1001 10.500 | 1001 5.000 | 1002 20.000 | 1003 7.000", await Payouts(Filter()));
+        Assert.Equal("Failed 5", await Totals(Filter(requesterId: 1)));
+    }
+
+    [Fact]
+    public async Task ResubmitPayoutCommissionPutsThePayoutBackToWaiting()
+    {
+        SeedPayouts();
+
+        var response = await service.Call<ResponseResult>("ResubmitPayoutCommission", new { payoutTransactionID = 3 });
+
+        Assert.True(response.IsSuccess);
+        Assert.Equal("Failed 7 | Paid 20 | Waiting 15.5", await Totals(Filter()));
+    }
+
+    [Fact]
+    public async Task PayoutTwinNamesAnswerAsTheirFullReports()
+    {
+        SeedPayouts();
+
+        foreach (var (twin, full) in new[] { ("GetPayoutCommissions", "GetPayout"), ("GetTotalPayoutCommissionsByStatus", "GetTotalPayout"), ("GetFailedPayoutCommissions", "GetFailedPayoutCommissionReport") })
+        {
+            Assert.Equal((await service.Call<JsonElement>(full, Filter())).GetRawText(), (await service.Call<JsonElement>(twin, Filter())).GetRawText());
+        }
+    }
+
+    private void SeedStoredReports()
+    {
+        using var seed = service.Reset();
+        var march10 = seed.Run("Daily", new DateTime(2026, 3, 10, 14, 0, 0));
+        var march20 = seed.Run("Daily", new DateTime(2026, 3, 20, 9, 0, 0));
+        var prepaid = seed.Schema(3, "Prepaid");
+        var guaranteed = seed.Element(prepaid, "Guaranteed", 1);
+        var activation = seed.Datum("1001");
+        seed.Result(march10, guaranteed, "1001", Approved, 10, activation);
+        seed.Result(march10, seed.Element(prepaid, "TargetExceeded", 2), "1001", Approved, 2, activation);
+        seed.Result(march10, guaranteed, "1001", Approved, 5);
+        seed.Result(march10, guaranteed, "1002", Approved, 4);
+        seed.Result(march20, guaranteed, "1001", Approved, 3);
+        Payout(seed, march10, prepaid, "1001", 17, Paid);
+        Payout(seed, march10, prepaid, "1002", 4, Paid);
+        seed.Save();
+        foreach (var (run, dealer, customerBase) in new[] { (march10, "1001", 30), (march10, "1002", 8), (march20, "1001", 5) })
+        {
+            seed.Add(new DealerCommissionDatum { DealerCode = dealer, MasterDatum = seed.Datum(dealer), CommissionTransactionId = run.ID, SchemaId = 3, CustomerBase = customerBase });
+        }
+        seed.Save();
+    }
+
+    private async Task<string> Instant(string dateTo, string dealerCode, ReportGroupTypeEnum groupType)
+        => Rows(await Get<InstantCommissionDetails>("GetInstantCommissionReport", new { dateFrom = "2026-03-01", dateTo, dealerCode, groupType }),
+            r => $"{r.CycleDate:dd/MM} {r.Dealer} {r.Guaranteed}+{r.TargetExceeded} {r.PaymentStatus}");
+
+    private async Task<string> Summary(string dealerCode, ReportGroupTypeEnum groupType)
+        => Rows(await Get<CommissionSummary>("GetCommissionSummaryReport", new { dateFrom = "2026-03-01", dateTo = "2026-03-20", dealerCode, groupType }),
+            r => $"{r.CycleDate} {r.DealerCode} {r.TotalCustomerBase} {r.CalculatedAmount} {r.PayoutAmount}");
+
+    [Fact]
+    public async Task GetInstantCommissionReportGivesWholeDaysMergedPerGroupingType()
+    {
+        SeedStoredReports();
+
+        Assert.Equal("10/03 1001 10+2 2 | 10/03 1001 5+0 2 | 20/03 1001 3+0 ", await Instant("2026-03-20", "1001", DealerDate));
+        Assert.Equal("10/03 1001 15+2 2 | 10/03 1002 4+0 2", await Instant("2026-03-10", null, DateDealerStatus));
+        Assert.Equal("10/03  19+2 2", await Instant("2026-03-10", null, DateStatus));
+    }
+
+    [Fact]
+    public async Task GetCommissionSummaryReportGivesFiguresPerDealerOrPerDay()
+    {
+        SeedStoredReports();
+
+        Assert.Equal("2026-03-10 1001 30 17 17 | 2026-03-20 1001 5 3 0", await Summary("1001", ReportGroupTypeEnum.DateOnly));
+        Assert.Equal("2026-03-10  38 21 21 | 2026-03-20  5 3 0", await Summary(null, DateTotalSummary));
+    }
+
+    private static DateTime Day(int month, int day)
+        => new DateTime(DateTime.Now.Year, month, day);
+
+    private static TransactionItem Item(string type, double value)
+        => new TransactionItem { Properties = { ["type"] = type, ["value"] = value, ["transactionDate"] = "2026-06-01" } };
+
+    private void SeedDealerReports()
+    {
+        using var seed = service.Reset();
+        var runs = new[] { Day(1, 10), Day(2, 15), Day(3, 10), Day(3, 20), Day(4, 5), Day(6, 10) }.Select(d => seed.Run("Monthly", d)).ToArray();
+        var general = seed.Schema(7, "General");
+        var activation = seed.Element(general, "Activation", 1);
+        var recharge = seed.Element(general, "Recharge", 2);
+        seed.Element(general, "Loyalty", 3);
+        var plan = seed.Schema(9, "Plan");
+        var earning = seed.Element(seed.Schema(13, "Earnings"), "Earning", 1);
+        foreach (var (run, element, dealer, amount) in new[] { (2, activation, "1001", 1.2344), (2, activation, "1001", 2.0001), (2, recharge, "1001", 3), (2, recharge, "1002", 4),
+            (2, seed.Element(plan, "FI", 1), "1001", 5), (2, seed.Element(plan, "MG", 2), "1003", 2), (4, earning, "1001", 6), (3, earning, "1001", 1), (2, earning, "1001", 2), (1, earning, "1001", 4),
+            (0, earning, "1001", 8) })
+        {
+            seed.Result(runs[run], element, dealer, Approved, amount, seed.Datum(dealer, int.Parse(dealer) - 999));
+        }
+        var revenue = seed.Element(seed.Schema(8, "Revenue"), "Revenue", 1);
+        var fcp = new ChannelTransaction { Type = "FCP", Items = { Item("FI", 1), Item("Activation", 0.5), Item("FI", 3) } };
+        revenue.Channels["FCP"] = new ChannelData { Transactions = { ["fcp"] = fcp } };
+        var datum = seed.Result(runs[5], revenue, "1001", Approved, 9).MasterDatum;
+        seed.Save();
+        seed.Add(new DealerCommissionDatum { MasterDatum = datum, CommissionTransactionId = runs[5].ID, StatusID = 1, SchemaData = "{\"TypeLabels\":\"FI,Activation\"}" });
+        seed.Save();
+    }
+
+    private static string Elements(Dictionary<string, EvaluatedElementDetails> amounts)
+        => string.Join(",", amounts.Values.Select(e => $"{e.Amount}x{e.Volume}"));
+
+    [Fact]
+    public async Task GetDealersGeneralReportSumsElementsPerDealerWithZeroForMissingOnes()
+    {
+        SeedDealerReports();
+
+        var rows = await Get<DealerGeneralReportItem>("GetDealersGeneralReport", new { fromDate = Day(3, 1), toDate = Day(3, 20) });
+
+        Assert.Equal("1001 Sub Dealer 3.234x2,3x1,0x0 6.234 | 1002 Franchise Shop 0x0,4x1,0x0 4", Rows(rows, r => $"{r.DealerCode} {r.Channel} {Elements(r.ElementAmounts)} {r.TotalCommission}"));
+    }
+
+    [Fact]
+    public async Task GetDealerRevenueShareReportAddsTheDealersUserName()
+    {
+        SeedDealerReports();
+
+        var rows = await Get<DealerRevenueShareReportItem>("GetDealerRevenueShareReport");
+
+        Assert.Equal("1001 north.shop Sub Dealer 5x1,0x0 | 1003  Authorized CSA 0x0,2x1", Rows(rows, r => $"{r.DealerCode} {r.UserName} {r.Channel} {Elements(r.ElementAmounts)}"));
+    }
+
+    [Fact]
+    public async Task GetDealerEarningsReportItemAsyncSumsThreeMonthsUpToTheLatestRun()
+    {
+        SeedDealerReports();
+
+        var rows = await Get<DealerEarningsReportItem>("GetDealerEarningsReportItemAsync");
+
+        Assert.Equal("1001 Sub Dealer 6 3 4", Rows(rows, r => $"{r.DealerCode} {r.Channel} {r.LastMonthTotalCommission} {r.PreviousMonthTotalCommission} {r.PrePreviousMonthTotalCommission}"));
+    }
+
+    [Fact]
+    public async Task GetDealerRevenueShareAsyncSumsLabelledChannelItemsUpToOne()
+    {
+        SeedDealerReports();
+
+        var row = Assert.Single(await Get<DealerRevenueShareReportItem>("GetDealerRevenueShareAsync"));
+
+        Assert.Equal(("1001", "North Shop", 1m, 0.5m, 0m), (row.DealerCode, row.DealerName, row.FI, row.Activation, row.ActivationMG));
+    }
+
+    private Task<T> Report<T>(string method, string from, string to, string member = "0001")
+        => service.Call<T>(method, new { dateform = from, dateto = to, channelMemberCode = member });
+
+    private static string Days(List<PayOutListReport> payouts, List<TargetAchievementReport> targets)
+        => Rows(payouts.Zip(targets).Where(p => p.First.Amount > 0), p => $"{p.First.Date} {p.First.Amount} {p.Second.Achievement}");
+
+    [Fact]
+    public async Task GetCommissionReportGivesDayRowsInOneMonthAndMonthRowsAcrossMonths()
+    {
+        var days = await Report<CommissionReport>("GetCommissionReport", "2022-07-01", "2022-07-31");
+        var months = await Report<CommissionReport>("GetCommissionReport", "2022-06-14", "2022-08-16");
+
+        Assert.Equal(31, days.PayOutList.Count);
+        Assert.Equal("14/07/2022 1 1 | 18/07/2022 1.5 1", Days(days.PayOutList, days.TargetAchievement));
+        Assert.Equal("14/06/2022 2 1 | 14/07/2022 2.5 2 | 14/08/2022 2.5 2", Days(months.PayOutList, months.TargetAchievement));
+    }
+
+    [Fact]
+    public async Task RealTimeCalculationAndChannelMemberPerformancGiveTheReportsFiguresAndMessages()
+    {
+        var result = await Report<RealTimeCalculationResult>("RealTimeCalculation", "2022-06-14", "2022-08-16");
+        var perf = await Report<ChannelMemberPerformanc>("GetChannelMemberPerformanc", "2022-07-13", "2022-07-15");
+
+        Assert.Equal((null, 5, 7.0, 7.0), (result.Message, result.TotalCommission, result.DueAmount, result.PayOutAmount));
+        Assert.Equal("14/07/2022 1 1", Days(perf.PayOutList, perf.TargetAchievement));
+        Assert.Equal("Channel Member Code don't have any commission reports", (await Report<RealTimeCalculationResult>("RealTimeCalculation", "2022-06-14", "2022-08-16", "0009")).Message);
+        Assert.Equal("Channel Member Code is Not Having any commission reports", (await Report<ChannelMemberPerformanc>("GetChannelMemberPerformanc", "2022-09-01", "2022-09-03")).Message);
+    }
+}

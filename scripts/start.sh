@@ -59,7 +59,7 @@ fi
 # Calculation stand-in
 if ! curl -s -o /dev/null http://127.0.0.1:5101/; then
     dotnet build stubs/ExtendedServices -c Release >/dev/null
-    setsid nohup dotnet stubs/ExtendedServices/bin/Release/net10.0/ExtendedServices.dll --urls http://127.0.0.1:5101 >>"$STANDIN_LOG" 2>&1 < /dev/null &
+    setsid nohup dotnet stubs/ExtendedServices/bin/Release/net10.0/ExtendedServices.dll --urls http://127.0.0.1:5101 --Logging:LogLevel:Default=Warning >>"$STANDIN_LOG" 2>&1 < /dev/null &
     wait_for curl -s -o /dev/null http://127.0.0.1:5101/
 fi
 

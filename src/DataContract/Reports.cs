@@ -62,17 +62,9 @@ public class CommissionSummary
     public decimal PayoutAmount { get; set; }
 }
 
-/// <summary>A row of the GetInstantCommissionPivotReport function.</summary>
-public class GetInstantCommissionPivotReportResult
+/// <summary>A row of the GetInstantCommissionPivotReport function: the columns of the report's details.</summary>
+public class GetInstantCommissionPivotReportResult : InstantCommissionDetails
 {
-    public DateTime CycleDate { get; set; }
-    public string Dealer { get; set; }
-    public DateTime? ActivationDate { get; set; }
-    public string IMSI { get; set; }
-    public int? PaymentStatus { get; set; }
-    public string Payload { get; set; }
-    public double Guaranteed { get; set; }
-    public double TargetExceeded { get; set; }
 }
 
 /// <summary>A row of the GetDealerCommissionData function.</summary>

@@ -71,9 +71,9 @@ public static class CommissionDummyData
     /// <summary>The dealer's records whose Date falls in the range, both days included.</summary>
     public static List<Dictionary<string, string>> GetDealerRecords(List<Dictionary<string, string>> records, DateTime fromDate, DateTime toDate, string dealerCode)
     {
-        return records.Where(r => r["DealerCode"] == dealerCode
-            && DateTime.Parse(r["Date"], CultureInfo.InvariantCulture).Date >= fromDate.Date
-            && DateTime.Parse(r["Date"], CultureInfo.InvariantCulture).Date <= toDate.Date).ToList();
+        return records.Where(r => r["DealerCode"] == dealerCode)
+            .Where(r => DateTime.Parse(r["Date"], CultureInfo.InvariantCulture).Date is var date && date >= fromDate.Date && date <= toDate.Date)
+            .ToList();
     }
 }
 

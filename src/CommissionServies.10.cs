@@ -14,6 +14,7 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
@@ -34,10 +35,11 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 var requestersList = await LopkupsIntegration.GetChannelMembers();
 
                 int approvedStatus = 4;
-                // Approved results only (status 4) of schema 8; the upper date bound is exclusive,
-                // the lower inclusive.
+                // Approved results only (status 4) of schema 8, of the channel when one is given;
+                // the upper date bound is exclusive, the lower inclusive.
                 var evaluationResults = await unityOfWork.EvaluationResults.ListAllAsync(e => e.SchemaID == (long)8
                            && e.StatusID == (long)approvedStatus
+                           && (channel == null || e.MasterDatum.Activation.ActivatedByClassID == channel)
                            && (dealerCode == null || dealerCode == e.Dealer)
                            && (fromDate == null || (e.CycleTransaction.RunDateTime >= fromDate))
                            && (toDate == null || e.CycleTransaction.RunDateTime < toDate), e => e.MasterDatum.DealerCommissionData, e => e.Element);
@@ -60,13 +62,11 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 
                             g.ToList().ForEach(e =>
                             {
-                                // Each result walks every evaluation result of its cycle
-                                // transaction, not only itself, so results sharing a cycle are
-                                // counted once per result in that group.
-                                e.CycleTransaction.EvaluationResults.ToList().ForEach(r =>
+                                // Each result of the dealer is counted once, on its own.
+                                new List<EvaluationResult> { e }.ForEach(r =>
                                 {
                                     // Throws if a result has no active dealer commission data; the
-                                    // catch below then turns the whole report into null.
+                                    // catch below passes that failure on to the caller.
                                     var masterData = r.MasterDatum.DealerCommissionData.Where(d => d.StatusID == (long)ActiveStatus.Active).First();
                                     OutputExcelSchem schem = Newtonsoft.Json.JsonConvert.DeserializeObject<OutputExcelSchem>(masterData.SchemaData);
 
@@ -148,9 +148,8 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             }
             catch(Exception ex)
             {
-                // Any failure yields null instead of an empty list, so callers must tell "no data"
-                // from "failed".
-                result = null;
+                // Any failure reaches the caller instead of an empty or null report.
+                throw;
             }
 
             return result;
@@ -194,17 +193,17 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 
             var schemasList = schemas.ToList();
 
-            foreach (var transaction in transactions)
+            // A transaction with a null SchemaID has no schema to report, so only those whose
+            // schema was loaded above are listed.
+            foreach (var transaction in transactions.Where(x => x.SchemaID != null))
             {
-                // First() relies on every transaction's schema being loaded above; a transaction
-                // with a null SchemaID has no entry here.
                 var schema = schemasList.First(p => p.ID == transaction.Schema.ID);
-                // Requester match is a substring test on the schema query text, so requester 1
-                // also matches queries holding 12 or 21; 0 means all requesters.
-                if (schema.Query.Contains(requesterId.ToString()) || requesterId == 0)
+                // The requester must stand in the schema query text as a whole number, so
+                // requester 1 does not match queries holding 12 or 21; 0 means all requesters.
+                if (Regex.IsMatch(schema.Query, $@"(?<!\d){requesterId}(?!\d)") || requesterId == 0)
                 {
-                    // Throws if the schema has no payment method.
-                    var paymentMethod = (PaymentMethod)schema.PaymentMethod.Value;
+                    // A schema with no payment method is paid as nothing, as in GetPayout.
+                    var paymentMethod = (PaymentMethod?)schema.PaymentMethod;
                     var report = new FailedPayoutCommissionReport
                     {
                         PayoutTransactionID = transaction.ID,

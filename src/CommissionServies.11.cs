@@ -11,6 +11,7 @@ using static EVBERO.CommissionEngine.Common.DataContract.Enums;
 using Microsoft.Extensions.Configuration;
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using EVBERO.Utilities;
 
@@ -69,16 +70,17 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 foreach (var transactionGroup in groupedTransactions)
                 {
                     var transactionGroupList = transactionGroup.ToList();
-                    foreach (var tr in transactionGroupList)
+                    // A transaction with a null SchemaID has no schema to report and is left out.
+                    foreach (var tr in transactionGroupList.Where(x => x.SchemaID != null))
                     {
                         // First throws if a transaction's SchemaID has no matching row in the
                         // schema list, so every referenced schema must exist.
                         var schema = schemaQuery.ToList().First(p => p.ID == tr.SchemaID);
 
-                        // The requester filter is a substring match on the schema's Query text, so
-                        // requester 12 also matches a query containing 112 or 120; a requesterId
-                        // of 0 skips the filter and keeps every transaction.
-                        if (schema.Query.Contains(requesterId.ToString())||requesterId==0)
+                        // The requester must stand in the schema's Query text as a whole number,
+                        // so requester 12 does not match a query containing 112 or 120; a
+                        // requesterId of 0 skips the filter and keeps every transaction.
+                        if (Regex.IsMatch(schema.Query, $@"(?<!\d){requesterId}(?!\d)")||requesterId==0)
                         {
                             schamas.Add(new PayoutCommissionReport()
                             {
@@ -147,12 +149,12 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 foreach (var transactionGroup in groupedTransactions)
                 {
                     var transactionGroupList = transactionGroup.ToList();
-                    foreach (var tr in transactionGroupList)
+                    foreach (var tr in transactionGroupList.Where(x => x.SchemaID != null))
                     {
                         var schema = schemaQuery.ToList().First(p => p.ID == tr.SchemaID);
-                        // Same substring match on the schema query as in GetPayout, so the totals
-                        // agree with the report rows.
-                        if (schema.Query.Contains(requesterId.ToString())||requesterId==0)
+                        // Same whole-number match on the schema query as in GetPayout, so the
+                        // totals agree with the report rows.
+                        if (Regex.IsMatch(schema.Query, $@"(?<!\d){requesterId}(?!\d)")||requesterId==0)
                         {
                              
                             string status = ((PaymentStatusEnum)tr.PaymentStatusId).ToString();

@@ -221,7 +221,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             await LongRunningOperationAsync();
             return instantCommissionDetails;
@@ -315,7 +315,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             await LongRunningOperationAsync();
             return commissionSummaries;

@@ -10,7 +10,8 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
     {
         /// <summary>
         /// Returns one item per dealer with approved schema 13 results run in the current calendar
-        /// year, or null if any step throws; channel, fromDate and toDate do not narrow the query.
+        /// year, of the channel when one is given; fromDate and toDate do not narrow the query. A
+        /// failure of any step reaches the caller.
         /// </summary>
         public async Task<List<DealerEarningsReportItem>> GetDealerEarningsReportItemAsync(string? dealerCode, int? channel, DateTime? fromDate, DateTime? toDate)
         {
@@ -23,7 +24,8 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             toDate = (toDate == null) ? null : toDate;
 
             // The year window uses local server time, covering January 1 up to but not including
-            // next January 1.
+            // next January 1. Results of the two months before it are loaded too, so that a latest
+            // run in January or February finds its previous months.
             var startOfYear = new DateTime(DateTime.Now.Year, 1, 1);
             var endOfYear = startOfYear.AddYears(1);
 
@@ -37,13 +39,15 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                     .ListAllAsync(e =>
                         e.SchemaID == 13
                         && e.StatusID == (long)approvedStatus
-                        && e.CycleTransaction.RunDateTime >= startOfYear
+                        && e.CycleTransaction.RunDateTime >= startOfYear.AddMonths(-2)
                         && e.CycleTransaction.RunDateTime < endOfYear
+                        && (channel == null || e.MasterDatum.Activation.ActivatedByClassID == channel)
                         && (dealerCode == null || e.Dealer == dealerCode));
                 if (allEvaluations != null && allEvaluations.Count > 0)
                 {
-                    // Results with a null dealer are dropped so every item has a dealer code.
-                    var groupedByDealer = allEvaluations.GroupBy(r => r.Dealer).Where(g => g.Key != null).ToList();
+                    // Results with a null dealer are dropped so every item has a dealer code, and
+                    // only dealers with a run in this year are listed.
+                    var groupedByDealer = allEvaluations.GroupBy(r => r.Dealer).Where(g => g.Key != null && g.Max(er => er.CycleTransaction.RunDateTime) >= startOfYear).ToList();
                     foreach (var dr in groupedByDealer)
                     {
                         // The three months are counted back from this dealer's own latest run, not
@@ -70,7 +74,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             catch (Exception ex)
             {
 
-                resultCommissionReportModels = null;
+                throw;
             }
 
             return resultCommissionReportModels;

@@ -12,8 +12,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
     {
         /// <summary>
         /// Builds one row per dealer from approved evaluation results of schema 7, or returns an
-        /// empty list when none match. Any exception is swallowed and yields null instead of a
-        /// list, so callers must handle both empty and null.
+        /// empty list when none match. Any exception reaches the caller.
         /// </summary>
         public async Task<List<DealerGeneralReportItem>> GetDealersGeneralReport(int? channel, string dealerCode, DateTime? fromDate, DateTime? toDate)
         {
@@ -95,7 +94,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             }
             catch (Exception exc)
             {
-                returnValue = null;
+                throw;
             }
             return returnValue;
         }
@@ -111,8 +110,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             toDate = (toDate == null) ? null : toDate;
             List<DealerRevenueShareReportItem> returnValue = new List<DealerRevenueShareReportItem>();
 
-            // The user fetch sits outside the try, so a failure here throws to the caller instead
-            // of returning null.
+            // The user fetch sits outside the try; a failure there or inside it throws to the caller.
             var users = await GetUsers();
             try
             {
@@ -174,7 +172,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                             returnValue.Add(item);
                         }
                         // These two calls run only when at least one dealer row was built. An
-                        // exception from them discards the finished report and returns null.
+                        // exception from them reaches the caller.
                         ApplicationLog.WriteLine("team");
                         TeamCommission();
                         ApplicationLog.WriteLine("unilevel");
@@ -184,7 +182,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             }
             catch (Exception exc)
             {
-                returnValue = null;
+                throw;
             }
             return returnValue;
         }

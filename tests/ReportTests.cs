@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.Json;
 using EVBERO.CommissionEngine.BackendAPIs.DataContract;
 using EVBERO.CommissionEngine.CalculationSchema.Evaluator;
@@ -69,10 +70,22 @@ public class ReportTests
     public async Task GetFailedPayoutCommissionReportListsFailedPayoutsToTheEndOfDateTo()
     {
         SeedPayouts();
+        using (var seed = service.Extend())
+        {
+            var march15 = seed.Run("Daily", new DateTime(2026, 3, 15));
+            var bonus = seed.Schema(3, "Bonus");
+            bonus.PaymentMethod = null;
+            Payout(seed, march15, bonus, "1002", 2, Failed);
+            Payout(seed, march15, null, "1002", 3, Failed);
+            seed.Save();
+        }
 
-        var row = Assert.Single(await Get<FailedPayoutCommissionReport>("GetFailedPayoutCommissionReport", Filter("2026-03-20")));
+        var rows = await Get<FailedPayoutCommissionReport>("GetFailedPayoutCommissionReport", Filter("2026-03-20"));
 
-        Assert.Equal((3L, "Weekly", "Failed", "closed"), (row.PayoutTransactionID, row.Cycle, row.Reason, row.ReasonDetails));
+        Assert.Equal("3 Weekly Failed closed BANK_TRANSFER | 5 Daily Failed  ", Rows(rows, r => $"{r.PayoutTransactionID} {r.Cycle} {r.Reason} {r.ReasonDetails} {r.PaidAs}"));
+        Assert.Empty(await Get<FailedPayoutCommissionReport>("GetFailedPayoutCommissionReport", Filter(requesterId: 1)));
+        Assert.Equal("1002 2.000 | 1002 20.000", await Payouts(Filter(dealer: "1002")));
+        Assert.Equal("Failed 2 | Paid 20", await Totals(Filter(dealer: "1002")));
     }
 
     [Fact]
@@ -85,13 +98,14 @@ public class ReportTests
     }
 
     [Fact]
-    public async Task PayoutReportsMatchTheRequesterInTheSchemaQueryTextOrAllForZero()
+    public async Task PayoutReportsMatchTheRequesterAsAWholeNumberInTheSchemaQueryOrAllForZero()
     {
         SeedPayouts();
 
-        Assert.Equal("1001 5.000", await Payouts(Filter(requesterId: 1)));
+        Assert.Equal("1001 5.000", await Payouts(Filter(requesterId: 12)));
+        Assert.Equal("", await Payouts(Filter(requesterId: 1)));
         Assert.Equal("1001 10.500 | 1001 5.000 | 1002 20.000 | 1003 7.000", await Payouts(Filter()));
-        Assert.Equal("Failed 5", await Totals(Filter(requesterId: 1)));
+        Assert.Equal("", await Totals(Filter(requesterId: 1)));
     }
 
     [Fact]
@@ -175,7 +189,7 @@ public class ReportTests
     private void SeedDealerReports()
     {
         using var seed = service.Reset();
-        var runs = new[] { Day(1, 10), Day(2, 15), Day(3, 10), Day(3, 20), Day(4, 5), Day(6, 10) }.Select(d => seed.Run("Monthly", d)).ToArray();
+        var runs = new[] { Day(1, 10), Day(2, 15), Day(3, 10), Day(3, 20), Day(4, 5), Day(6, 10), Day(1, 10).AddMonths(-1) }.Select(d => seed.Run("Monthly", d)).ToArray();
         var general = seed.Schema(7, "General");
         var activation = seed.Element(general, "Activation", 1);
         var recharge = seed.Element(general, "Recharge", 2);
@@ -184,16 +198,21 @@ public class ReportTests
         var earning = seed.Element(seed.Schema(13, "Earnings"), "Earning", 1);
         foreach (var (run, element, dealer, amount) in new[] { (2, activation, "1001", 1.2344), (2, activation, "1001", 2.0001), (2, recharge, "1001", 3), (2, recharge, "1002", 4),
             (2, seed.Element(plan, "FI", 1), "1001", 5), (2, seed.Element(plan, "MG", 2), "1003", 2), (4, earning, "1001", 6), (3, earning, "1001", 1), (2, earning, "1001", 2), (1, earning, "1001", 4),
-            (0, earning, "1001", 8) })
+            (0, earning, "1001", 8), (0, earning, "1002", 5), (6, earning, "1002", 7) })
         {
             seed.Result(runs[run], element, dealer, Approved, amount, seed.Datum(dealer, int.Parse(dealer) - 999));
         }
         var revenue = seed.Element(seed.Schema(8, "Revenue"), "Revenue", 1);
         var fcp = new ChannelTransaction { Type = "FCP", Items = { Item("FI", 1), Item("Activation", 0.5), Item("FI", 3) } };
         revenue.Channels["FCP"] = new ChannelData { Transactions = { ["fcp"] = fcp } };
-        var datum = seed.Result(runs[5], revenue, "1001", Approved, 9).MasterDatum;
+        var harbour = seed.Element(revenue.Schema, "Harbour revenue", 2);
+        harbour.Channels["FCP"] = new ChannelData { Transactions = { ["fcp"] = new ChannelTransaction { Type = "FCP", Items = { Item("FI", 0.25) } } } };
+        var data = new[] { seed.Result(runs[5], revenue, "1001", Approved, 9).MasterDatum, seed.Result(runs[5], harbour, "1002", Approved, 2, seed.Datum("1002", 3)).MasterDatum };
         seed.Save();
-        seed.Add(new DealerCommissionDatum { MasterDatum = datum, CommissionTransactionId = runs[5].ID, StatusID = 1, SchemaData = "{\"TypeLabels\":\"FI,Activation\"}" });
+        foreach (var datum in data)
+        {
+            seed.Add(new DealerCommissionDatum { MasterDatum = datum, CommissionTransactionId = runs[5].ID, StatusID = 1, SchemaData = "{\"TypeLabels\":\"FI,Activation\"}" });
+        }
         seed.Save();
     }
 
@@ -227,17 +246,38 @@ public class ReportTests
 
         var rows = await Get<DealerEarningsReportItem>("GetDealerEarningsReportItemAsync");
 
-        Assert.Equal("1001 Sub Dealer 6 3 4", Rows(rows, r => $"{r.DealerCode} {r.Channel} {r.LastMonthTotalCommission} {r.PreviousMonthTotalCommission} {r.PrePreviousMonthTotalCommission}"));
+        Assert.Equal("1001 Sub Dealer 6 3 4 | 1002 Franchise Shop 5 7 0", Rows(rows, r => $"{r.DealerCode} {r.Channel} {r.LastMonthTotalCommission} {r.PreviousMonthTotalCommission} {r.PrePreviousMonthTotalCommission}"));
     }
 
     [Fact]
-    public async Task GetDealerRevenueShareAsyncSumsLabelledChannelItemsUpToOne()
+    public async Task GetDealerRevenueShareAsyncSumsEachDealersLabelledChannelItemsUpToOne()
     {
         SeedDealerReports();
 
-        var row = Assert.Single(await Get<DealerRevenueShareReportItem>("GetDealerRevenueShareAsync"));
+        var rows = await Get<DealerRevenueShareReportItem>("GetDealerRevenueShareAsync");
+        var channel = await Get<DealerRevenueShareReportItem>("GetDealerRevenueShareAsync", new { channel = 3 });
 
-        Assert.Equal(("1001", "North Shop", 1m, 0.5m, 0m), (row.DealerCode, row.DealerName, row.FI, row.Activation, row.ActivationMG));
+        Assert.Equal("1001 North Shop 1 0.5 | 1002 Harbour Shop 0.25 0", Rows(rows, r => $"{r.DealerCode} {r.DealerName} {r.FI} {r.Activation}"));
+        Assert.Equal("1002", Assert.Single(channel).DealerCode);
+    }
+
+    [Fact]
+    public async Task DealerReportsPassAFailureOnInsteadOfNull()
+    {
+        SeedDealerReports();
+        using (var seed = service.Extend())
+        {
+            var run = seed.Db.CycleTransactions.First();
+            seed.Result(run, seed.Db.Elements.First(e => e.Name == "Activation"), "1003", Approved, 1, seed.Add(new MasterDatum()));
+            seed.Result(run, seed.Db.Elements.First(e => e.Name == "FI"), "1002", Approved, 1, seed.Add(new MasterDatum()));
+            seed.Result(run, seed.Db.Elements.First(e => e.Name == "Earning"), "1099", Approved, 1);
+            seed.Save();
+        }
+
+        foreach (var method in new[] { "GetDealersGeneralReport", "GetDealerRevenueShareReport", "GetDealerEarningsReportItemAsync" })
+        {
+            Assert.Equal(HttpStatusCode.InternalServerError, (await service.Post(method)).StatusCode);
+        }
     }
 
     private Task<T> Report<T>(string method, string from, string to, string member = "0001")

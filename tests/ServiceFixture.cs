@@ -64,6 +64,12 @@ public class ServiceFixture : IDisposable
         return seed;
     }
 
+    /// <summary>A seed that adds to the rows already there.</summary>
+    public Seed Extend()
+    {
+        return new Seed(Factory.Services.CreateScope());
+    }
+
     /// <summary>The evaluation results as they are in the database now.</summary>
     public List<EvaluationResult> Results()
     {

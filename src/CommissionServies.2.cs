@@ -254,10 +254,10 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                     simPack.DistributionChannel = ((EVBERO.CommissionEngine.Common.DataContract.Requester)item.Activation.SoldToClassID).ToString().Replace("_", " ");
                     simPack.SalesChannel = ((EVBERO.CommissionEngine.Common.DataContract.Requester)item.Activation.ActivatedByClassID).ToString().Replace("_", " ");
                     simPack.ElementAmounts = new Dictionary<string, BackendAPIs.DataContract.EvaluatedElementDetails>();
-                    // Amounts are keyed by element name. Two results for the same element name in
-                    // one cycle would make Add throw on the duplicate key.
+                    // Amounts of the requested cycle and schema are keyed by element name. Two
+                    // results for the same element name would make Add throw on the duplicate key.
                     item.EvaluationResults
-                        .Where(er => er.CycleTransactionID == commissionCycle)
+                        .Where(er => er.CycleTransactionID == commissionCycle && er.SchemaID == schemaId)
                         .OrderBy(r => r.Element.Ordinal)
                         .ToList()
                         .ForEach(r => simPack.ElementAmounts.Add(r.Element.Name, new EvaluatedElementDetails{ Amount = r.Amount, ElementName = r.Element.Name, PayoutDate = r.CreationDate }));

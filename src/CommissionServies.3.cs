@@ -152,12 +152,11 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                         simPack.SalesChannel = ((Requester)item.Activation.ActivatedByClassID).ToString().Replace("_", " ");
                         simPack.ElementAmounts = new Dictionary<string, EvaluatedElementDetails>();
 
-                        // Only results from the requested cycle are included, ordered by element
-                        // ordinal. Dictionary.Add throws if two results of the cycle share an
-                        // element name, and results from other schemas in that cycle are not
-                        // filtered out here.
+                        // Only results from the requested cycle and schema are included, ordered
+                        // by element ordinal. Dictionary.Add throws if two of them share an element
+                        // name.
                         item.EvaluationResults
-                            .Where(er => er.CycleTransactionID == commissionCycle)
+                            .Where(er => er.CycleTransactionID == commissionCycle && er.SchemaID == schemaId)
                             .OrderBy(r => r.Element.Ordinal)
                             .ToList().ForEach(r => simPack.ElementAmounts.Add(
                                 r.Element.Name,
@@ -184,8 +183,8 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
         {
             List<LookupView> schemaList = new List<LookupView>();
 
-            // Any failure is swallowed and an empty list is returned, so callers cannot tell an
-            // error from a platform with no schemas.
+            // Any failure reaches the caller, so an error is not taken for a platform with no
+            // schemas.
             try
             {
                 var result = await unityOfWork.Schemas.ListAllAsync();
@@ -195,6 +194,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             }
             catch (Exception ex)
             {
+                throw;
             }
             return schemaList;
         }
@@ -410,8 +410,8 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 {
                     var evalResults = resultsEvaluationResults.ToList();
 
-                    // The result stays null, not empty, when no evaluation results are found or an
-                    // exception occurs, so callers must check for null.
+                    // The result stays null, not empty, when no evaluation results are found, so
+                    // callers must check for null; an exception reaches the caller.
                     result = new List<DealerEarningDetails>();
 
                     // Rows are grouped by dealer, then by the schema of the earning data. Each
@@ -440,7 +440,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             }
             catch (Exception ex)
             {
-                result = null;
+                throw;
             }
 
             return result;

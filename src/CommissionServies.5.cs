@@ -7,6 +7,7 @@ using EVBERO.Utilities;
 using EVBERO.CommissionEngine.Domain.OT;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -194,10 +195,9 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 // later step keeps day 28.
                 var day = dateform.Date;
 
-                // A month whose row date lands after dateto is left out even though the range
-                // touches it. For example, 20 Jan to 10 Mar gives rows for 20 Jan and 20 Feb but
-                // none for March.
-                while (day.Date <= dateto.Date)
+                // Every month the range touches gets a row, even when the row's day lands after
+                // dateto. For example, 20 Jan to 10 Mar gives rows for 20 Jan, 20 Feb and 20 Mar.
+                while (new DateTime(day.Year, day.Month, 1) <= dateto.Date)
                 {
                     // Matching is by year and month only, so commissions from the whole calendar
                     // month are summed, including days outside the day-level range this row begins
@@ -244,10 +244,9 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             {
                 new ListCommissionReport
                 {
-                    // DateTime.Parse reads these strings with the current culture. With a
-                    // day-first culture, "07/14/2022" has no month 14 and throws, so the list only
-                    // builds under a month-first culture.
-                    Date = DateTime.Parse("07/14/2022"),
+                    // These strings are month-first and are read with the invariant culture, so
+                    // the list builds under any server culture.
+                    Date = DateTime.Parse("07/14/2022", CultureInfo.InvariantCulture),
                     Activity = ActivityTypeEnums.Activation.ToString(),
                     BillAmount = 1,
                     ChannelMemberCode = "0001",
@@ -260,7 +259,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 },
                 new ListCommissionReport
                 {
-                    Date = DateTime.Parse("07/18/2022"),
+                    Date = DateTime.Parse("07/18/2022", CultureInfo.InvariantCulture),
                     Activity = ActivityTypeEnums.Activation.ToString(),
                     BillAmount = 1.5,
                     ChannelMemberCode = "0001",
@@ -273,7 +272,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 },
                 new ListCommissionReport
                 {
-                    Date = DateTime.Parse("06/14/2022"),
+                    Date = DateTime.Parse("06/14/2022", CultureInfo.InvariantCulture),
                     Activity = ActivityTypeEnums.SCR.ToString(),
                     BillAmount = 2,
                     ChannelMemberCode = "0001",
@@ -286,7 +285,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 },
                 new ListCommissionReport
                 {
-                    Date = DateTime.Parse("06/12/2022"),
+                    Date = DateTime.Parse("06/12/2022", CultureInfo.InvariantCulture),
                     Activity = ActivityTypeEnums.PPV.ToString(),
                     BillAmount = 4,
                     ChannelMemberCode = "0001",
@@ -299,7 +298,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 },
                 new ListCommissionReport
                 {
-                    Date = DateTime.Parse("08/11/2022"),
+                    Date = DateTime.Parse("08/11/2022", CultureInfo.InvariantCulture),
                     Activity = ActivityTypeEnums.Activation.ToString(),
                     BillAmount = 1,
                     ChannelMemberCode = "0001",
@@ -312,7 +311,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 },
                 new ListCommissionReport
                 {
-                    Date = DateTime.Parse("08/16/2022"),
+                    Date = DateTime.Parse("08/16/2022", CultureInfo.InvariantCulture),
                     Activity = ActivityTypeEnums.SCR.ToString(),
                     BillAmount = 1.5,
                     ChannelMemberCode = "0001",
@@ -325,7 +324,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 },
                 new ListCommissionReport
                 {
-                    Date = DateTime.Parse("08/19/2022"),
+                    Date = DateTime.Parse("08/19/2022", CultureInfo.InvariantCulture),
                     Activity = ActivityTypeEnums.PPV.ToString(),
                     BillAmount = 1,
                     ChannelMemberCode = "0001",
@@ -338,7 +337,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 },
                 new ListCommissionReport
                 {
-                    Date = DateTime.Parse("08/21/2022"),
+                    Date = DateTime.Parse("08/21/2022", CultureInfo.InvariantCulture),
                     Activity = ActivityTypeEnums.Recontract.ToString(),
                     BillAmount = 1.5,
                     ChannelMemberCode = "0001",
@@ -427,9 +426,8 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 
             try
             {
-                // When ProcessDataCalculation throws, calculationDetails is still the empty list
-                // set above, so the catch adds no message. The caller then gets an empty list and
-                // no exception.
+                // When ProcessDataCalculation throws, the error reaches the caller, so a failed
+                // calculation is not taken for a history with no records.
                 calculationDetails = await ProcessDataCalculation(dataList, instantCommissionType, isCommission);
                 finalResult.AddRange(calculationDetails);
             }
@@ -437,6 +435,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             {
                 if (calculationDetails.Any())
                     calculationDetails.FirstOrDefault().Messages.Add(Error.Message);
+                throw;
             }
             return finalResult;
         }
@@ -472,9 +471,8 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 var headerParams = GetHeaderParams();
                 var URLpramterasd = "?instantCommissionType=" + instantCommissionType;
                 unityOfWork.Logs.LogToDb("calculate commission", LogType.Info, 0, 0, "Calculating " + calculationEndPoint + " , for:" + URLpramterasd);
-                // The evaluation results returned here are not copied into the details. Each
-                // detail holds only the input record it was built from, one per input record, in
-                // the same order.
+                // Each detail holds the input record it was built from and the evaluation result
+                // the service sent back for it, one per input record, in the same order.
                 var calculationResults = await RESTAPIWrapper.Call<List<EvaluationResult>>(extendedServeceUrl, calculationEndPoint, "", URLpramterasd, listD, RESTAPIWrapper.RESTType.POST, headerParams);
 
                 List<CalculationDetails> calculationDetails = new List<CalculationDetails>();
@@ -483,6 +481,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 {
                     CalculationDetails calculationDetail = new CalculationDetails();
                     calculationDetail.orderData = singleRecord;
+                    calculationDetail.EvaluationResult = calculationResults.ElementAtOrDefault(calculationDetails.Count);
                     calculationDetails.Add(calculationDetail);
                 }
 
@@ -564,10 +563,10 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
             {
                 var dataList = new Dictionary<string, string>();
                 dataList.Add("DealerCode", dealerCode);
-                // The call is started but not awaited, so this returns true before the calculation
-                // finishes. Errors from it never reach the catch, so false is returned only if
-                // building the request itself throws.
-                var calculationDetails = ProcessDataCalculation(new List<Dictionary<string, string>> { dataList }, "DealerTargetOfRange", true);
+                dataList.Add("StartDate", startDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+                dataList.Add("EndDate", endDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+                // The calculation is awaited, so a failure of it reaches the catch and gives false.
+                var calculationDetails = await ProcessDataCalculation(new List<Dictionary<string, string>> { dataList }, "DealerTargetOfRange", true);
                 return true;
             }
             catch (Exception ex)

@@ -84,18 +84,20 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                                 int NonAchivedNumWithOutResult = await unityOfWork.DealerCommissionDatum.CountAsync(p => p.CommissionTransactionId == commissionCycleId
                                 && p.SchemaId == schema.SchemaID
                                 && (isDealerCodeEmpty || p.DealerCode == dealerCode));
+                                // The paid dealers are counted under the same dealer filter.
+                                var achievedNum = evaluationsSchemas.Where(evaluation => evaluation.SchemaId == schema.SchemaID && (isDealerCodeEmpty || evaluation.Dealer == dealerCode)).Select(evaluation => evaluation.Dealer).Distinct().Count();
                                 // The shortfall row appears only when the data count is strictly
                                 // greater than the paid-dealer count. For example, 10 data rows
                                 // and 7 paid dealers give a row with 3 and Total "0.000". With
                                 // equal or lower counts, no row is added.
-                                if (NonAchivedNumWithOutResult > result.NumberOfMerchants)
+                                if (NonAchivedNumWithOutResult > achievedNum)
                                 {
                                     var result2 = new CommissionSchemaView
                                     {
                                         CommissionCycleTransactionId = result.CommissionCycleTransactionId,
                                         SchemaId = result.SchemaId,
                                         Name = result.Name,
-                                        NumberOfMerchants = NonAchivedNumWithOutResult - result.NumberOfMerchants,
+                                        NumberOfMerchants = NonAchivedNumWithOutResult - achievedNum,
                                         Status = "Non Achived",
                                         Total = string.Format("{0:0.000}", 0),
                                         BasedOn = result.BasedOn,

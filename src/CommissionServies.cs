@@ -309,8 +309,9 @@ public partial class CommissionServies : ICommissionServies
 
     /// <summary>
     /// Returns true only when statusId is Approved, Rejected or Suspensed and at least one result
-    /// matches that branch's predicate. A cycle with no results, or any other statusId, gives
-    /// false.
+    /// is in a status that branch allows: Evaluated or Pending to approve; Evaluated, Pending,
+    /// UnApproved or InvoiceGenerated to reject; Evaluated, Approved, Rejected or UnApproved to
+    /// suspend. A cycle with no results, or any other statusId, gives false.
     /// </summary>
     public async Task<bool> CheckCycleEligiblility(long cycleTransactionID, long statusId)
     {
@@ -321,16 +322,16 @@ public partial class CommissionServies : ICommissionServies
             var evalResults = results.ToList();
             if (statusId == (int)StatusEnum.Approved)
             {
-                if (evalResults.Any(evalResult => !(evalResult.StatusID != (int)StatusEnum.Evaluated && evalResult.StatusID == (int)StatusEnum.Pending) || !(evalResult.StatusID == (int)StatusEnum.UnApproved)))
+                if (evalResults.Any(evalResult => !(evalResult.StatusID != (int)StatusEnum.Evaluated && evalResult.StatusID != (int)StatusEnum.Pending) && !(evalResult.StatusID == (int)StatusEnum.UnApproved)))
                 {
                     return true;
                 }
             }
             else if (statusId == (int)StatusEnum.Rejected)
             {
-                if (evalResults.Any(evalResult => !(evalResult.StatusID != (int)StatusEnum.Evaluated && evalResult.StatusID == (int)StatusEnum.Pending &&
-                  evalResult.StatusID == (int)StatusEnum.UnApproved && evalResult.StatusID == (int)StatusEnum.InvoiceGenerated)
-                || !(evalResult.StatusID == (int)StatusEnum.Approved)))
+                if (evalResults.Any(evalResult => !(evalResult.StatusID != (int)StatusEnum.Evaluated && evalResult.StatusID != (int)StatusEnum.Pending &&
+                  evalResult.StatusID != (int)StatusEnum.UnApproved && evalResult.StatusID != (int)StatusEnum.InvoiceGenerated)
+                && !(evalResult.StatusID == (int)StatusEnum.Approved)))
                 {
                     return true;
                 }
@@ -338,10 +339,10 @@ public partial class CommissionServies : ICommissionServies
             else if (statusId == (int)StatusEnum.Suspensed)
             {
                 if(evalResults.Any(evalResult => !(evalResult.StatusID != (int)StatusEnum.Evaluated 
-                 && evalResult.StatusID == (int)StatusEnum.Approved
-                 && evalResult.StatusID == (int)StatusEnum.Rejected
-                 && evalResult.StatusID == (int)StatusEnum.UnApproved) 
-                || !(evalResult.StatusID == (int)StatusEnum.InvoiceGenerated)))
+                 && evalResult.StatusID != (int)StatusEnum.Approved
+                 && evalResult.StatusID != (int)StatusEnum.Rejected
+                 && evalResult.StatusID != (int)StatusEnum.UnApproved) 
+                && !(evalResult.StatusID == (int)StatusEnum.InvoiceGenerated)))
                 {
                     return true;
                 }    
@@ -394,8 +395,7 @@ public partial class CommissionServies : ICommissionServies
                 {
                     string whereQuery = "";
                     // Both flags are read on every loop pass. bool.Parse throws if either variable
-                    // is unset or is not "true"/"false". The outer catch then returns whatever
-                    // cycles were added before the failure.
+                    // is unset or is not "true"/"false", and the outer catch passes that on.
                     bool EnableMysql = bool.Parse(Environment.GetEnvironmentVariable("EnableMysql"));
                     bool EnablePostgreSQL = bool.Parse(Environment.GetEnvironmentVariable("EnablePostgreSQL"));
                     if (EnableMysql) whereQuery = "ID = " + transaction.Key.ToString();
@@ -410,8 +410,7 @@ public partial class CommissionServies : ICommissionServies
                     if (resultSQLViewList != null && resultSQLViewList.Count > 0)
                     {
                         // First throws if the view returns rows but none with this ID. That
-                        // exception also ends the method through the catch, leaving a partial
-                        // list.
+                        // exception also reaches the caller through the catch.
                         var statusId = resultSQLViewList.First(p=> p.ID == transaction.Key).StatusID;
                         // An approvalStatus of 0 means no status filter, so every cycle is
                         // included.
@@ -437,8 +436,8 @@ public partial class CommissionServies : ICommissionServies
         }
         catch (Exception err)
         {         
-            // On any error, the caller gets the cycles collected so far, not null.
-            return commissionCycles;
+            // On any error, the caller gets the error, not the cycles collected so far.
+            throw;
         }
     }
     public async Task<List<CommissionSchemaView>> GetAllSchemasPerCommissionCycle(long commissionCycleId, int schemaIdFilter, string dealerCode, bool includeNonAchived)
@@ -447,8 +446,8 @@ public partial class CommissionServies : ICommissionServies
         // Step 1: Get commission cycle data
 
         string whereQuery = "";
-        // As in GetCommissionCycles, an unset or invalid flag throws here, outside the try, so the
-        // exception reaches the caller.
+        // As in GetCommissionCycles, an unset or invalid flag throws and the exception reaches
+        // the caller.
         bool EnableMysql = bool.Parse(Environment.GetEnvironmentVariable("EnableMysql"));
         bool EnablePostgreSQL = bool.Parse(Environment.GetEnvironmentVariable("EnablePostgreSQL"));
 
@@ -491,8 +490,8 @@ public partial class CommissionServies : ICommissionServies
         }
         catch (Exception err)
         {
-            // Returns null on error, unlike GetCommissionCycles, which returns a list.
-            return null;
+            // The error reaches the caller, as in GetCommissionCycles.
+            throw;
         }
 
     }

@@ -145,15 +145,25 @@ public class ApprovalTests
         Assert.Equal(Expected(StatusEnum.Suspensed, StatusEnum.Suspensed, StatusEnum.Suspensed, StatusEnum.Suspensed, StatusEnum.Evaluated, StatusEnum.Evaluated), Statuses());
     }
 
+    private Task<bool> Eligible(long cycleTransactionID, StatusEnum status)
+    {
+        return service.Call<bool>("CheckCycleEligiblility", new { cycleTransactionID, statusId = (int)status });
+    }
+
     [Fact]
-    public async Task CheckCycleEligiblilityNeedsResultsAndAnApproveRejectOrSuspendStatus()
+    public async Task CheckCycleEligiblilityNeedsAResultInAStatusTheApproveRejectOrSuspendStatusAllows()
     {
         SeedTwoTransactions();
 
-        Assert.True(await service.Call<bool>("CheckCycleEligiblility", new { cycleTransactionID = 1, statusId = (int)StatusEnum.Approved }));
-        Assert.True(await service.Call<bool>("CheckCycleEligiblility", new { cycleTransactionID = 1, statusId = (int)StatusEnum.Suspensed }));
-        Assert.False(await service.Call<bool>("CheckCycleEligiblility", new { cycleTransactionID = 1, statusId = (int)StatusEnum.Pending }));
-        Assert.False(await service.Call<bool>("CheckCycleEligiblility", new { cycleTransactionID = 99, statusId = (int)StatusEnum.Approved }));
+        Assert.True(await Eligible(1, StatusEnum.Approved));
+        Assert.True(await Eligible(1, StatusEnum.Suspensed));
+        Assert.False(await Eligible(1, StatusEnum.Pending));
+        Assert.False(await Eligible(99, StatusEnum.Approved));
+        await service.Call<ResponseResult>("ApproveCycleTransaction", new { cycleTransactionID = 2, approvedBy = "checker" });
+        Assert.False(await Eligible(2, StatusEnum.Approved));
+        Assert.False(await Eligible(2, StatusEnum.Rejected));
+        await service.Call<bool>("ChangeEvaluationResultStatus", new { cycleTransactionID = 2, schemaID = 1, dealerCodes = new[] { "1001" }, status = (int)StatusEnum.InvoiceGenerated });
+        Assert.False(await Eligible(2, StatusEnum.Suspensed));
     }
 
     [Fact]

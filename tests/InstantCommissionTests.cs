@@ -49,6 +49,7 @@ public class InstantCommissionTests
         Assert.False(members[3].IsSuccess);
         Assert.Equal(new[] { "Gold" }, Sent(members[0].Orders.UpgradeHistories, "ToPlan"));
         Assert.Equal(new[] { "20", "15" }, Sent(members[0].Orders.PaymentHistories, "Amount"));
+        Assert.Equal(new[] { 20.0, 15.0 }, members[0].Orders.PaymentHistories.Select(d => d.EvaluationResult.Amount));
         Assert.Equal(new[] { "ORD-1" }, Sent(members[0].Orders.OrderHistories, "OrderID"));
         Assert.Empty(members[1].Orders.PaymentHistories);
         var logs = Logs();
@@ -108,7 +109,7 @@ public class InstantCommissionTests
     }
 
     [Fact]
-    public async Task AMissingExtendedServicesUrlFailsTheDataListAndLeavesTheDealerWithNothingCalculated()
+    public async Task AMissingExtendedServicesUrlFailsTheDataListTheDealersAndTheDealerTarget()
     {
         service.Reset().Dispose();
         var url = Environment.GetEnvironmentVariable("ExtendedServicesURL");
@@ -116,11 +117,14 @@ public class InstantCommissionTests
         try
         {
             var list = await service.Post("ProcessDataList", new { type = "NoUrl", dataList = new[] { new Dictionary<string, string> { ["DealerCode"] = "1001" } } });
-            var dealer = await service.Call<DealerInstantCommissionDetails>("ProcessDealerCommissions", new { ChannelCode = "1001" });
+            var dealer = await service.Post("ProcessDealerCommissions", new { ChannelCode = "1001" });
+            var members = await service.Call<List<DealerInstantCommissionDetails>>("ProcessDealersCommissions");
 
             Assert.Equal(HttpStatusCode.InternalServerError, list.StatusCode);
             Assert.Contains("Error While calculate NoUrl data : ExtendedServicesURL Emvironment variable is NULL", await list.Content.ReadAsStringAsync());
-            Assert.Empty(dealer.Orders.UpgradeHistories);
+            Assert.Contains("Error While calculate UpgradeHistory data", await dealer.Content.ReadAsStringAsync());
+            Assert.All(members, m => Assert.False(m.IsSuccess));
+            Assert.False(await service.Call<bool>("ProcessDealerTargetOfRange", new { dealerCode = "1001" }));
             Assert.Empty(Logs());
         }
         finally

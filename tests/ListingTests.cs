@@ -201,10 +201,20 @@ public class ListingTests
         Assert.Equal(new[] { "Account No", "Loyalty", "Bonus" }, columns.Name);
     }
 
+    /// <summary>Gives the SIM of 1001's run 1 results a result of another schema with a shared element name.</summary>
+    private void SeedCyclesWithAnotherSchemaOnTheSim()
+    {
+        SeedCycles();
+        using var seed = service.Extend();
+        var result = seed.Db.EvaluationResults.First(r => r.Dealer == "1001" && r.CycleTransactionID == 1 && r.SchemaID == 1);
+        seed.Result(result.CycleTransaction, seed.Element(seed.Schema(3, "Bonus plan"), "Bonus", 1), "1001", Evaluated, 40, result.MasterDatum);
+        seed.Save();
+    }
+
     [Fact]
     public async Task GetCommissionDataGivesTheDealersSimsWithAllAmounts()
     {
-        SeedCycles();
+        SeedCyclesWithAnotherSchemaOnTheSim();
 
         var sims = await List<CommissionSIMPack>("GetCommissionData", new { commissionCycle = 1, schemaId = 1, dealer = "1001" });
 
@@ -214,7 +224,7 @@ public class ListingTests
     [Fact]
     public async Task GetCommissionSimsPackGivesEveryDealersSims()
     {
-        SeedCycles();
+        SeedCyclesWithAnotherSchemaOnTheSim();
 
         var sims = await List<CommissionSIMPack>("GetCommissionSimsPack", new { commissionCycle = 1, schemaId = 1 });
 

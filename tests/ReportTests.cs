@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using System.Text.Json;
 using EVBERO.CommissionEngine.BackendAPIs.DataContract;
@@ -287,14 +288,24 @@ public class ReportTests
         => Rows(payouts.Zip(targets).Where(p => p.First.Amount > 0), p => $"{p.First.Date} {p.First.Amount} {p.Second.Achievement}");
 
     [Fact]
-    public async Task GetCommissionReportGivesDayRowsInOneMonthAndMonthRowsAcrossMonths()
+    public async Task GetCommissionReportGivesDayRowsInOneMonthAndARowForEachMonthTouchedUnderAnyCulture()
     {
         var days = await Report<CommissionReport>("GetCommissionReport", "2022-07-01", "2022-07-31");
-        var months = await Report<CommissionReport>("GetCommissionReport", "2022-06-14", "2022-08-16");
+        CommissionReport months;
+        var culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-GB");
+        try
+        {
+            months = await Report<CommissionReport>("GetCommissionReport", "2022-06-14", "2022-08-11");
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
 
         Assert.Equal(31, days.PayOutList.Count);
         Assert.Equal("14/07/2022 1 1 | 18/07/2022 1.5 1", Days(days.PayOutList, days.TargetAchievement));
-        Assert.Equal("14/06/2022 2 1 | 14/07/2022 2.5 2 | 14/08/2022 2.5 2", Days(months.PayOutList, months.TargetAchievement));
+        Assert.Equal("14/06/2022 2 1 | 14/07/2022 2.5 2 | 14/08/2022 1 1", Days(months.PayOutList, months.TargetAchievement));
     }
 
     [Fact]

@@ -1,3 +1,5 @@
+using EVBERO.CommissionEngine.Domain.OT;
+
 namespace EVBERO.CommissionEngine.BackendAPIs.DataContract;
 
 public class ResponseResult
@@ -180,6 +182,7 @@ public class OutputExcelSchem
 public class CalculationDetails
 {
     public Dictionary<string, string> orderData { get; set; }
+    public EvaluationResult EvaluationResult { get; set; }
     public List<string> Messages { get; set; } = new List<string>();
 }
 

@@ -67,9 +67,9 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                         var resultSQLViewList = (List<EVBERO.CommissionEngine.BackendAPIs.DataContract.CycleTransactionStatus>)DataTableHelper.ToList<EVBERO.CommissionEngine.BackendAPIs.DataContract.CycleTransactionStatus>(resultSQLView);
 
                         // The status comes from the CycleTransaction_Status view rather than from
-                        // the transaction row. FirstOrDefault returns null when the view has no
-                        // row for this ID, and reading StatusID then throws.
-                        currentCommissionStatus = resultSQLViewList.FirstOrDefault(p => p.ID == dbCommissionCycle.ID).StatusID;
+                        // the transaction row. A transaction with no results has no row there and
+                        // keeps status 0.
+                        currentCommissionStatus = resultSQLViewList.FirstOrDefault(p => p.ID == dbCommissionCycle.ID)?.StatusID ?? 0;
 
                         // Only cycles whose view status is Archived or Refresh are listed; cycles
                         // in any other state are skipped.

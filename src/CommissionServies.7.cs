@@ -54,6 +54,9 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                         foreach (var schema in filteredCycleTransactionSchemas)
                         {
                             var search = cycleTransactionSchemas1.FirstOrDefault(item => item.CycleTransactionSchemaId == schema.ID);
+                            // A schema row with no results has no status and is left out, as
+                            // GetCommissionCycles leaves out a cycle with no status.
+                            if (search == null) continue;
                             long statusId = search.StatusID;
 
                             // Total is formatted with three decimals, e.g. 12.5 becomes "12.500",

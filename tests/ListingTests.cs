@@ -122,10 +122,21 @@ public class ListingTests
         Assert.Equal(new[] { "1 1 37.000", "3 1 8.000" }, harbour.Select(c => $"{c.CommissionCycleId} {c.NumberOfSchemata} {c.CommissionCycleTotal}"));
     }
 
+    /// <summary>Adds rows of a schema without results to run 1 and to a run of today.</summary>
+    private void SeedCyclesWithASchemaWithoutResults()
+    {
+        SeedCycles();
+        using var seed = service.Extend();
+        var schema = seed.Schema(3, "No results");
+        seed.RunSchema(seed.Db.CycleTransactions.Find(1L), schema, 0);
+        seed.RunSchema(seed.Run("Daily", DateTime.Today.AddHours(11)), schema, 0);
+        seed.Save();
+    }
+
     [Fact]
     public async Task GetPendingCommissionCyclesListsOnlyArchivedAndRefreshCycles()
     {
-        SeedCycles();
+        SeedCyclesWithASchemaWithoutResults();
 
         var cycles = await List<CommissionCycleView>("GetPendingCommissionCycles");
 
@@ -147,7 +158,7 @@ public class ListingTests
     [Fact]
     public async Task GetCommissionCycleSchemasFollowsADealerSchemaWithItsNonAchivedRow()
     {
-        SeedCycles();
+        SeedCyclesWithASchemaWithoutResults();
 
         var schemas = await List<CommissionSchemaView>("GetCommissionCycleSchemas", new { commissionCycleId = 1, includeNonAchived = true });
 

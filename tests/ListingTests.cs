@@ -164,6 +164,16 @@ public class ListingTests
 
         Assert.Equal(new[] { "1 Partial 2 37.000 Activation", "2 Evaluated 1 30.000 Dealer", "2 Non Achived 2 0.000 Dealer" },
             schemas.OrderBy(s => s.SchemaId).Select(s => $"{s.SchemaId} {s.Status} {s.NumberOfMerchants} {s.Total} {s.BasedOn}"));
+        using (var seed = service.Extend())
+        {
+            var target = seed.Db.Elements.First(e => e.Name == "Target");
+            seed.RunSchema(seed.Db.CycleTransactions.Find(1L), target.Schema, 30, "1001");
+            seed.Result(seed.Db.CycleTransactions.Find(1L), target, "1002", Evaluated, 3);
+            DealerData(seed, seed.Datum("1001"), 5, 50);
+            seed.Save();
+        }
+        var dealer = await List<CommissionSchemaView>("GetCommissionCycleSchemas", new { commissionCycleId = 1, dealerCode = "1001", includeNonAchived = true });
+        Assert.Equal(new[] { "Evaluated 2", "Non Achived 1" }, dealer.Select(s => $"{s.Status} {s.NumberOfMerchants}"));
     }
 
     [Fact]

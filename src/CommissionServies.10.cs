@@ -14,7 +14,6 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
@@ -193,14 +192,14 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
 
             var schemasList = schemas.ToList();
 
-            // A transaction with a null SchemaID has no schema to report, so only those whose
-            // schema was loaded above are listed.
-            foreach (var transaction in transactions.Where(x => x.SchemaID != null))
+            foreach (var transaction in transactions)
             {
+                // First() relies on every transaction's schema being loaded above; the query
+                // returns only transactions that have a schema.
                 var schema = schemasList.First(p => p.ID == transaction.Schema.ID);
                 // The requester must stand in the schema query text as a whole number, so
                 // requester 1 does not match queries holding 12 or 21; 0 means all requesters.
-                if (Regex.IsMatch(schema.Query, $@"(?<!\d){requesterId}(?!\d)") || requesterId == 0)
+                if (QueryHoldsRequester(schema.Query, requesterId) || requesterId == 0)
                 {
                     // A schema with no payment method is paid as nothing, as in GetPayout.
                     var paymentMethod = (PaymentMethod?)schema.PaymentMethod;

@@ -70,8 +70,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 foreach (var transactionGroup in groupedTransactions)
                 {
                     var transactionGroupList = transactionGroup.ToList();
-                    // A transaction with a null SchemaID has no schema to report and is left out.
-                    foreach (var tr in transactionGroupList.Where(x => x.SchemaID != null))
+                    foreach (var tr in transactionGroupList)
                     {
                         // First throws if a transaction's SchemaID has no matching row in the
                         // schema list, so every referenced schema must exist.
@@ -80,7 +79,7 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                         // The requester must stand in the schema's Query text as a whole number,
                         // so requester 12 does not match a query containing 112 or 120; a
                         // requesterId of 0 skips the filter and keeps every transaction.
-                        if (Regex.IsMatch(schema.Query, $@"(?<!\d){requesterId}(?!\d)")||requesterId==0)
+                        if (QueryHoldsRequester(schema.Query, requesterId)||requesterId==0)
                         {
                             schamas.Add(new PayoutCommissionReport()
                             {
@@ -149,12 +148,12 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 foreach (var transactionGroup in groupedTransactions)
                 {
                     var transactionGroupList = transactionGroup.ToList();
-                    foreach (var tr in transactionGroupList.Where(x => x.SchemaID != null))
+                    foreach (var tr in transactionGroupList)
                     {
                         var schema = schemaQuery.ToList().First(p => p.ID == tr.SchemaID);
                         // Same whole-number match on the schema query as in GetPayout, so the
                         // totals agree with the report rows.
-                        if (Regex.IsMatch(schema.Query, $@"(?<!\d){requesterId}(?!\d)")||requesterId==0)
+                        if (QueryHoldsRequester(schema.Query, requesterId)||requesterId==0)
                         {
                              
                             string status = ((PaymentStatusEnum)tr.PaymentStatusId).ToString();
@@ -180,6 +179,15 @@ namespace EVBERO.CommissionEngine.BackendAPIs.Servies.Implementation
                 }
             }
             return totals;
+        }
+
+        /// <summary>
+        /// Whether the requester stands in the schema query as a whole number, not as part of a
+        /// longer one.
+        /// </summary>
+        private static bool QueryHoldsRequester(string query, int requesterId)
+        {
+            return Regex.IsMatch(query, $@"(?<!\d){requesterId}(?!\d)");
         }
     }
 }

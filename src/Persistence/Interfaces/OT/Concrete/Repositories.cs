@@ -164,9 +164,9 @@ public class PayoutTransactionRepository : GenericRepository<PayoutTransaction>,
     }
 
     /// <summary>
-    /// Payout transactions whose cycle ran between the dates (either may be open), of the dealer
-    /// and payment status and cycle frequency when given (blank or 0 = any), and of the dealer
-    /// codes when the dealer filters are on.
+    /// Payout transactions with a schema whose cycle ran between the dates (either may be open), of
+    /// the dealer and payment status and cycle frequency when given (blank or 0 = any), and of the
+    /// dealer codes when the dealer filters are on.
     /// </summary>
     public async Task<List<PayoutTransaction>> GetPayoutTransactionsInclude(DateTime? dateFrom, DateTime? dateTo, string dealer, int paymentStatus, long cycleFrequencyId, bool hasDealerFilters, List<string> dealerCodes)
     {
@@ -189,7 +189,8 @@ public class PayoutTransactionRepository : GenericRepository<PayoutTransaction>,
         var anyDealer = string.IsNullOrWhiteSpace(dealer);
         return context.PayoutTransactions
             .Include(pt => pt.Schema).Include(pt => pt.CommissionTransaction).ThenInclude(ct => ct.Cycle)
-            .Where(pt => (dateFrom == null || pt.CommissionTransaction.RunDateTime >= dateFrom)
+            .Where(pt => pt.SchemaID != null
+                && (dateFrom == null || pt.CommissionTransaction.RunDateTime >= dateFrom)
                 && (dateTo == null || pt.CommissionTransaction.RunDateTime <= dateTo)
                 && (anyDealer || pt.DealerCode == dealer)
                 && (!hasDealerFilters || dealerCodes.Contains(pt.DealerCode)));
